@@ -12,7 +12,15 @@ namespace CYMEVEL.Data.Random
         private string m_apiKey = null;
         private string m_baseURLPath = "https://my.api.mockaroo.com";
 
-        
+        /// <summary>
+        /// The address of the service; points the client at another server, such as a local
+        /// stand-in.
+        /// </summary>
+        public string BaseURLPath
+        {
+            get { return m_baseURLPath; }
+            set { m_baseURLPath = value; }
+        }
 
         /// <summary>
         /// The key is only checked when data is requested, so an empty key is accepted here.

@@ -64,7 +64,11 @@ namespace CYMEVEL.Data.Random
 
             ScriptEngine engine = new ScriptEngine();
 
-            foreach (var field in template.Fields)
+            // A field of overridingFields replaces the template's field of the same name for this
+            // generation only.
+            List<RandomDataField> fields = template.Fields.ConvertAll(f => overridingFields?.Find(o => String.Equals(o.Name, f.Name, StringComparison.OrdinalIgnoreCase)) ?? f);
+
+            foreach (var field in fields)
             {
                 Type dataType = typeof(String);                
 
@@ -121,7 +125,7 @@ namespace CYMEVEL.Data.Random
                 // Values generated so far in this row; later formula fields can read them by name.
                 var namedValues = new Dictionary<string, object>();
 
-                foreach (var field in template.Fields)
+                foreach (var field in fields)
                 {
                     object value = null;
 
@@ -172,9 +176,10 @@ namespace CYMEVEL.Data.Random
                         // to fields listed before it.
                         foreach (var pair in namedValues)
                         {
-                            if (pair.Value is DateTime)
+                            if (pair.Value is DateTime || pair.Value is Guid)
                             {
-                                // DateTime values are not passed to the script engine
+                                // DateTime and Guid values are not passed to the script engine,
+                                // which takes neither
                             }
                             else
                             {
