@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Linq;
 using CYMEVEL.Data.Common;
-using CYMEVEL.Data.Random;
 
 namespace CYMEVEL.Data.Random.Example
 {
