@@ -14,7 +14,7 @@ namespace CYMEVEL.Data.Random
             DataTable dataTable = new DataTable();
             // Lookup files are resolved relative to the template file's folder, so the template
             // must have been loaded with a FileName.
-            string fileName = Path.Combine(System.IO.Path.GetDirectoryName(template.FileName), tableName);
+            string fileName = Path.Combine(Path.GetDirectoryName(template.FileName), tableName);
             // A missing file yields an empty table, which later makes this field produce no value.
             if(File.Exists(fileName))
             {
@@ -26,9 +26,7 @@ namespace CYMEVEL.Data.Random
 
         private static string getDataTableJson(DataTable table)
         {
-            String tableJson = JsonDataTableConverter.ToJson(table, false);
-            return tableJson;
-
+            return JsonDataTableConverter.ToJson(table, false);
         }
 
         private static double getRandomNumber(double minimum, double maximum)
@@ -257,9 +255,6 @@ namespace CYMEVEL.Data.Random
                            || field.Type == RandomFieldType.Float 
                            || field.Type == RandomFieldType.Integer)
                         {
-                             
-                            
-                            double randomDouble = random.NextDouble();
                             double minVal = 0;
                             double maxVal = 1000;
 
