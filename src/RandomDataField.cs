@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.IO;
 using Newtonsoft.Json;
 
 namespace CYMEVEL.Data.Random
@@ -92,10 +91,7 @@ namespace CYMEVEL.Data.Random
         public RandomDataField Clone()
         {
             string jsonTemplate = JsonConvert.SerializeObject(this);
-            using (MemoryStream stream = new MemoryStream())
-            {
-                return JsonConvert.DeserializeObject<RandomDataField>(jsonTemplate);
-            }
+            return JsonConvert.DeserializeObject<RandomDataField>(jsonTemplate);
         }
     }
 }
