@@ -68,10 +68,9 @@ namespace CYMEVEL.Data.Random
                             String propname = prop.Key;
                             object value = prop.Value.Value<object>();
 
-                            if(value is JValue)
+                            if (value is JValue jv)
                             {
-                                JValue jv = (JValue)value;
-                                value = jv.ToObject<object>();                                
+                                value = jv.ToObject<object>();
                             }
 
                             // Null properties add no column and leave the cell as DBNull.
